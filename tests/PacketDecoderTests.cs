@@ -89,6 +89,7 @@ namespace Tests
 			Assert.Equal(0x1234, PacketDecoder.ExtractU16(Packet, 3));
 			Assert.Equal(-2, PacketDecoder.ExtractS16(Packet, 5));
 			Assert.Equal(130, PacketDecoder.ExtractU15(Packet, 7));
+			Assert.Equal(0x4100, PacketDecoder.ExtractU15(new byte[] { 0x82, 0x80 }, 0));
 			Assert.Equal(0x010203u, PacketDecoder.ExtractU24(Packet, 9));
 			Assert.Equal(0x01020304u, PacketDecoder.ExtractU32(Packet, 12));
 			Assert.Equal(0x0102030405060708uL, PacketDecoder.ExtractU64(Packet, 16));
@@ -151,6 +152,14 @@ namespace Tests
 			Assert.Equal("", decoder.Extract_String(0));
 			Assert.Empty(decoder.Extract_U8Array(0));
 			Assert.False(decoder.Extract_DateTime(0, out DateTime _));
+			Assert.Equal(0x01, decoder.Extract_U8());
+		}
+
+		[Fact]
+		public void DateTime_NotInThePatternFails()
+		{
+			PacketDecoder decoder = Window();
+			Assert.False(decoder.Extract_DateTime(19, out DateTime _));
 			Assert.Equal(0x01, decoder.Extract_U8());
 		}
 	}

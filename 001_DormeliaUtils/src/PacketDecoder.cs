@@ -329,7 +329,14 @@ namespace Dormelia.Utils
 			{
 				return false;
 			}
-			value = PacketDecoder.ExtractDateTime(this.data, offset, Length);
+			try
+			{
+				value = PacketDecoder.ExtractDateTime(this.data, offset, Length);
+			}
+			catch (FormatException)
+			{
+				return false;
+			}
 			this.Skip(Length);
 			return true;
 		}
@@ -381,9 +388,9 @@ namespace Dormelia.Utils
 		}
 		public static ushort ExtractU15(byte[] Data, int index)
 		{
-			// Only the low 7 bits of the first byte are meant to be kept: 0x01,0x02 gives 0x82
-			// (130), not 0x102. A first byte of 0x80 or more spills past bit 14.
-			return (ushort)(((int)Data[index] << 7) | (int)Data[index + 1]);
+			// The first byte gives bits 14-7 and the low 7 bits of the second byte give bits 6-0:
+			// 0x01,0x02 gives 0x82 (130), not 0x102.
+			return (ushort)(((int)Data[index] << 7) | ((int)Data[index + 1] & 0x7F));
 		}
 		public static uint ExtractU32(byte[] Data, int index)
 		{
@@ -430,8 +437,8 @@ namespace Dormelia.Utils
 		protected static DateTime ExtractDateTime(byte[] Data, int index, int length)
 		{
 			string text = PacketDecoder.ExtractString(Data, index, length);
-			// The text must match the pattern exactly, or ParseExact throws a FormatException
-			// rather than returning false.
+			// The text must match the pattern exactly, or ParseExact throws a FormatException,
+			// which Extract_DateTime turns into a failed read.
 			return DateTime.ParseExact(text, "MM/dd/yyyy HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.None);
 		}
 	}
