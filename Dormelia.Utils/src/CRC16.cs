@@ -37,20 +37,20 @@ namespace Dormelia.Utils
 		public static ushort ComputeCRC16(byte[] data, int start, int count)
 		{
 			// The register starts at 0 and there is no final xor, so an empty range returns 0.
-			ushort num = 0;
+			ushort crc = 0;
 			for (int i = start; i < start + count; i++)
 			{
 				// Each byte is processed as two 4-bit steps, low nibble first, through the
 				// 16-entry table.
-				int num2 = (int)CRC16.crc16_table[(int)(num & 15)];
+				int tableEntry = CRC16.crc16_table[crc & 15];
 				// The mask drops bits shifted down so the register stays 12 bits before the xor.
-				num = (ushort)(num >> 4 & 4095);
-				num = (ushort)((int)num ^ num2 ^ (int)CRC16.crc16_table[(int)(data[i] & 15)]);
-				num2 = (int)CRC16.crc16_table[(int)(num & 15)];
-				num = (ushort)(num >> 4 & 4095);
-				num = (ushort)((int)num ^ num2 ^ (int)CRC16.crc16_table[(int)(data[i] >> 4 & 15)]);
+				crc = (ushort)(crc >> 4 & 4095);
+				crc = (ushort)(crc ^ tableEntry ^ CRC16.crc16_table[data[i] & 15]);
+				tableEntry = CRC16.crc16_table[crc & 15];
+				crc = (ushort)(crc >> 4 & 4095);
+				crc = (ushort)(crc ^ tableEntry ^ CRC16.crc16_table[data[i] >> 4 & 15]);
 			}
-			return num;
+			return crc;
 		}
 	}
 }
