@@ -59,21 +59,21 @@ namespace Dormelia.Utils
 		}
 		public bool Skip(int count)
 		{
-			int num = this.offset;
+			int newOffset = this.offset;
 			if (this.DecodeDir == PacketDecoder.Direction.Forward)
 			{
-				num += count;
+				newOffset += count;
 			}
 			else
 			{
-				num -= count;
+				newOffset -= count;
 			}
 			// A failed skip leaves the cursor where it was.
-			if (num < this.Start || num > this.End)
+			if (newOffset < this.Start || newOffset > this.End)
 			{
 				return false;
 			}
-			this.offset = num;
+			this.offset = newOffset;
 			return true;
 		}
 		public bool Extract_Bool(out bool value)
@@ -353,25 +353,25 @@ namespace Dormelia.Utils
 		/// Reports where a read of size bytes would start without moving the cursor; callers
 		/// advance with Skip only once the read has succeeded.
 		/// </summary>
-		private bool CanExtract(int size, out int exoffset)
+		private bool CanExtract(int size, out int readOffset)
 		{
-			int num = this.offset;
+			int newOffset = this.offset;
 			if (this.DecodeDir == PacketDecoder.Direction.Forward)
 			{
-				num += size;
-				exoffset = this.offset;
+				newOffset += size;
+				readOffset = this.offset;
 			}
 			else
 			{
-				num -= size;
+				newOffset -= size;
 				// In reverse mode the read begins size bytes before the cursor, so the bytes of
 				// the value are still read in big-endian order, only the values come out
 				// last-to-first.
-				exoffset = num;
+				readOffset = newOffset;
 			}
 			// The window is [Start, End]; an offset equal to End is allowed because it marks the
 			// end of the last read, not a byte that gets read.
-			return num >= this.Start && num <= this.End;
+			return newOffset >= this.Start && newOffset <= this.End;
 		}
 		public static byte ExtractU8(byte[] Data, int index)
 		{
@@ -379,18 +379,18 @@ namespace Dormelia.Utils
 		}
 		public static ushort ExtractU16(byte[] Data, int index)
 		{
-			return (ushort)(((int)Data[index] << 8) | (int)Data[index + 1]);
+			return (ushort)((Data[index] << 8) | Data[index + 1]);
 		}
 		public static short ExtractS16(byte[] Data, int index)
 		{
 			// The cast keeps the upper bit as the sign: 0xFF,0xFE gives -2.
-			return (short)(((int)Data[index] << 8) | (int)Data[index + 1]);
+			return (short)((Data[index] << 8) | Data[index + 1]);
 		}
 		public static ushort ExtractU15(byte[] Data, int index)
 		{
 			// The first byte gives bits 14-7 and the low 7 bits of the second byte give bits 6-0:
 			// 0x01,0x02 gives 0x82 (130), not 0x102.
-			return (ushort)(((int)Data[index] << 7) | ((int)Data[index + 1] & 0x7F));
+			return (ushort)((Data[index] << 7) | (Data[index + 1] & 0x7F));
 		}
 		public static uint ExtractU32(byte[] Data, int index)
 		{
@@ -402,36 +402,34 @@ namespace Dormelia.Utils
 		}
 		public static double ExtractDouble(byte[] Data, int index)
 		{
-			byte[] array = PacketDecoder.ExtractU8Array(Data, index, 8);
+			byte[] bytes = PacketDecoder.ExtractU8Array(Data, index, 8);
 			if (BitConverter.IsLittleEndian)
 			{
 				// BitConverter uses host byte order, so the big-endian bytes are reversed on
 				// little-endian machines before conversion.
-				array = PacketEncoder.ReverseBytes(array);
+				bytes = PacketEncoder.ReverseBytes(bytes);
 			}
-			return BitConverter.ToDouble(array, 0);
+			return BitConverter.ToDouble(bytes, 0);
 		}
 		public static uint ExtractU24(byte[] Data, int index)
 		{
-			return (uint)(((int)Data[index] << 16) | ((int)Data[index + 1] << 8) | (int)Data[index + 2]);
+			return (uint)((Data[index] << 16) | (Data[index + 1] << 8) | Data[index + 2]);
 		}
 		public static string ExtractString(byte[] Data, int index, int length)
 		{
-			int num = 0;
-		    string text2;
-            text2 = new System.Text.ASCIIEncoding().GetString(Data, index, length);
-			// new char[1] holds a single '\0', so the text stops at the first NUL; "AB\0C" comes
-			// back as "AB".
-			if ((num = text2.IndexOfAny(new char[1])) >= 0)
+			string text = new System.Text.ASCIIEncoding().GetString(Data, index, length);
+			// The text stops at the first NUL; "AB\0C" comes back as "AB".
+			int nul = text.IndexOf('\0');
+			if (nul >= 0)
 			{
-				text2 = text2.Substring(0, num);
+				text = text.Substring(0, nul);
 			}
-			return text2;
+			return text;
 		}
 		public static byte[] ExtractU8Array(byte[] Data, int index, int length)
 		{
 			byte[] array = new byte[length];
-			System.Array.Copy(Data, index, array, 0, length);
+			Array.Copy(Data, index, array, 0, length);
 			return array;
 		}
 		protected static DateTime ExtractDateTime(byte[] Data, int index, int length)
