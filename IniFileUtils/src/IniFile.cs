@@ -65,7 +65,7 @@ namespace IniFileUtils
 				// number, e.g. 255 becomes "FF" and reads back as 255. Any parse failure, overflow
 				// or empty entry also returns the default.
 				return Convert.ToUInt32(IniReadString(Section, Key, Default.ToString("X")), 16);
-			}catch(Exception ex)
+			}catch(Exception)
 			{
 				return Default;
 			}
@@ -107,7 +107,7 @@ namespace IniFileUtils
 			StringBuilder temp = new StringBuilder(255);
 			// When the key or section is missing, the API copies the default into the buffer, so
 			// the caller always gets a string.
-			int i = GetPrivateProfileString(Section, Key, Default, temp, 255, this.path);
+			GetPrivateProfileString(Section, Key, Default, temp, 255, this.path);
 			return temp.ToString();
 		}
 
@@ -130,7 +130,7 @@ namespace IniFileUtils
 		/// path.
 		/// </summary>
 		IniFile ini = new IniFile("");
-		String Section = "";
+		string Section = "";
 
 		public IniSection(string path, string section)
 		{
